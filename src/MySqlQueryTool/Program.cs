@@ -104,10 +104,9 @@ namespace MySqlQueryTool
                 {
                     string[] cmdSegments = ParseCommand(line);
                     string currentCmd = cmdSegments[0];
-                    // This drops every segment equal to the command word, plus the empty strings
-                    // that repeated spaces produce. An argument spelled the same as its command is
-                    // therefore dropped too.
-                    cmdSegments = cmdSegments.Where(x => x != currentCmd && x != "").ToArray();
+                    // This drops the command word, plus the empty strings that repeated spaces
+                    // produce.
+                    cmdSegments = cmdSegments.Skip(1).Where(x => x != "").ToArray();
                     switch (currentCmd)
                     {
                         case "connect":
@@ -385,13 +384,13 @@ namespace MySqlQueryTool
 
         private static string CamelCaseString(string input, bool firstCharUpper = true)
         {
-            string[] words = input.Split('_');
+            string[] words = input.Split(new[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
 
             string camelCaseString = "";
             foreach (string word in words)
             {
                 // Each underscore-separated word gets an upper-case first letter, so user_id
-                // becomes UserId. A word must have at least one character, or word[0] throws.
+                // becomes UserId. Empty words, from leading or doubled underscores, are dropped.
                 camelCaseString += word[0].ToString().ToUpper() + word.Substring(1);
             }
 
@@ -439,7 +438,7 @@ namespace MySqlQueryTool
             }
 
             string currentCmd = cmdSegments[0];
-            cmdSegments = cmdSegments.Where(x => x != currentCmd && x != "").ToArray();
+            cmdSegments = cmdSegments.Skip(1).Where(x => x != "").ToArray();
             switch (currentCmd)
             {
                 case "entity":
@@ -501,7 +500,7 @@ namespace MySqlQueryTool
                     }
 
                     // The * form lists every table in the current database before exporting.
-                    if(tables == "*")
+                    if(tables == "*" && convert)
                     {
                         try
                         {
@@ -832,7 +831,7 @@ namespace MySqlQueryTool
             }
 
             string currentCmd = segments[0];
-            segments = segments.Where(x => x != currentCmd).ToArray();
+            segments = segments.Skip(1).ToArray();
             switch (currentCmd)
             {
                 case "table":
@@ -876,7 +875,7 @@ namespace MySqlQueryTool
             if (cmdSegments.Length > 0)
             {
                 string currentCmd = cmdSegments[0];
-                cmdSegments = cmdSegments.Where(x => x != currentCmd).ToArray();
+                cmdSegments = cmdSegments.Skip(1).ToArray();
                 switch (currentCmd)
                 {
                     case "tables":
@@ -1246,14 +1245,13 @@ namespace MySqlQueryTool
                 {
                     string[] keywords = { "CREATE", "TABLE", "PRIMARY", "KEY", "UNIQUE", "ENGINE", "AUTO_INCREMENT", "DEFAULT", "CHARSET", "COLLATE", "NOT", "NULL", "unsigned" };
                     // The keyword check runs before the space check. A matched keyword is written
-                    // with a trailing space, and the current character is skipped.
+                    // as it stands, and the current character is then handled as any other.
                     if (keywords.Contains(buffer.Trim()))
                     {
                         Console.ForegroundColor = ConsoleColor.Cyan;
-                        Console.Write(buffer + " ");
+                        Console.Write(buffer);
                         Console.ForegroundColor = ConsoleColor.Gray;
                         buffer = "";
-                        continue;
                     }
                 }
 

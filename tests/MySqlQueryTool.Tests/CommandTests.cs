@@ -67,6 +67,18 @@ namespace MySqlQueryTool.Tests
         }
 
         [Fact]
+        public void AnArgumentSpelledLikeItsCommandIsKept()
+        {
+            string output = Tool.Run(Tool.NewHome(), "connect " + Tool.Conn + "Database=shop", "db db", "db shop",
+                "show create table create", "describe table table", "generate entity entity orders cs");
+
+            Assert.Contains("Database changed to db\n[db]> ", output);
+            Assert.Contains("Table 'shop.create' doesn't exist", output);
+            Assert.Contains("Table 'shop.table' doesn't exist", output);
+            Assert.Contains("Entity entity generated: entity.cs", output);
+        }
+
+        [Fact]
         public void DisconnectClosesTheConnection()
         {
             string output = Tool.Run(Tool.NewHome(), "connect " + Tool.Conn + "Database=shop", "disconnect", "show tables");
@@ -112,6 +124,19 @@ namespace MySqlQueryTool.Tests
         }
 
         [Fact]
+        public void ShowCreateTablePrintsTheServersStatementUnchanged()
+        {
+            string home = Tool.NewHome();
+            string output = Tool.Run(home, "connect " + Tool.Conn + "Database=shop", "export customers dump.sql",
+                "show create table customers");
+
+            string dump = File.ReadAllText(Path.Combine(home, "dump.sql"));
+            string statement = Regex.Match(dump, @"CREATE TABLE .*?;\n", RegexOptions.Singleline).Value.TrimEnd(';', '\n');
+            Assert.Contains("NOT NULL AUTO_INCREMENT,\n", statement);
+            Assert.Contains("[shop]> \n" + statement + "\n\n", output);
+        }
+
+        [Fact]
         public void DescribeTablePrintsNameTypeNullFlagAndKey()
         {
             string output = Tool.Run(Tool.NewHome(), "connect " + Tool.Conn + "Database=shop", "describe table customers");
@@ -142,6 +167,17 @@ namespace MySqlQueryTool.Tests
             Assert.Equal(dump, File.ReadAllText(Path.Combine(home, "list.sql")));
             Assert.DoesNotContain("`orders`", File.ReadAllText(Path.Combine(folder, "one.sql")));
         }
+
+        [Fact]
+        public void ExportWritesNothingWhenThePathsRegistryKeyIsMissing()
+        {
+            string home = Tool.NewHome();
+            string output = Tool.Run(home, "connect " + Tool.Conn + "Database=shop", "export * $nokey.x.sql");
+
+            Assert.Contains("Registry key not found: nokey", output);
+            Assert.DoesNotContain("Exported", output);
+            Assert.Empty(Directory.GetFiles(home));
+        }
     }
 
     public class GenerateTests
@@ -166,6 +202,19 @@ namespace MySqlQueryTool.Tests
             Assert.Contains("\tpublic function setBalance($balance){\n\t\t$this->balance = $balance;\n\t}\n", php);
             Assert.Contains("\tpublic function getBalance(){\n\t\treturn $this->balance;\n\t}\n", php);
             Assert.Contains("Entity type java is not supported", output);
+        }
+
+        [Fact]
+        public void PhpEntityDropsEmptyWordsBetweenUnderscores()
+        {
+            string home = Tool.NewHome();
+            Tool.Run(home, "connect " + Tool.Conn + "Database=shop", "generate entity Order orders php");
+
+            string php = File.ReadAllText(Path.Combine(home, "Order.php"));
+            Assert.Contains("\tprotected $_id;\n\tprotected $user__name;\n", php);
+            Assert.Contains("\tpublic function setId($id){\n\t\t$this->_id = $id;\n", php);
+            Assert.Contains("\tpublic function setUserName($userName){\n\t\t$this->user__name = $userName;\n", php);
+            Assert.Contains("\tpublic function getUserName(){\n", php);
         }
     }
 }
