@@ -26,3 +26,10 @@ CREATE TABLE orders (
   user__name varchar(20) NULL,
   total decimal(8,2) NULL
 );
+CREATE TABLE uploads (
+  id int unsigned NOT NULL PRIMARY KEY,
+  data blob NULL,
+  active tinyint(1) NOT NULL,
+  ratio double NOT NULL
+);
+INSERT INTO uploads VALUES (1, 0x00FF27, 1, 1.5), (2, NULL, 0, -0.25);

@@ -6,6 +6,7 @@ using MySql.Data.MySqlClient;
 using Microsoft.Win32;
 using System.Net.Sockets;
 using System.IO;
+using System.Globalization;
 
 namespace MySqlQueryTool
 {
@@ -74,7 +75,7 @@ namespace MySqlQueryTool
                 // A remembered connection string reconnects automatically at startup.
                 if(connetionString != "")
                 {
-                    _path = appKey.GetValue("path").ToString();
+                    _path = appKey.GetValue("path", "").ToString();
                     Connect(new string[] { connetionString });
                 }
             }
@@ -166,11 +167,11 @@ namespace MySqlQueryTool
 
                 RegistryKey rk = Registry.CurrentUser.OpenSubKey("Software", true);
                 appKey = rk.OpenSubKey("MySqlQueryTool", true);
-                if (appKey != null)
+                if (appKey == null)
                 {
                     appKey = rk.CreateSubKey("MySqlQueryTool", RegistryKeyPermissionCheck.ReadWriteSubTree);
-                    appKey.SetValue(key, value);
                 }
+                appKey.SetValue(key, value);
             }
         }
 
@@ -185,11 +186,11 @@ namespace MySqlQueryTool
                 string key = cmdSegments[0];
                 RegistryKey rk = Registry.CurrentUser.OpenSubKey("Software", true);
                 appKey = rk.OpenSubKey("MySqlQueryTool", true);
-                if (appKey != null)
+                if (appKey == null)
                 {
                     appKey = rk.CreateSubKey("MySqlQueryTool", RegistryKeyPermissionCheck.ReadWriteSubTree);
-                    WriteMessage(appKey.GetValue(key, "").ToString());
                 }
+                WriteMessage(appKey.GetValue(key, "").ToString());
             }
         }
 
@@ -413,7 +414,7 @@ namespace MySqlQueryTool
             appKey = rk.OpenSubKey("MySqlQueryTool", true);
             if (appKey != null)
             {
-                return appKey.GetValue(key).ToString();
+                return appKey.GetValue(key, "").ToString();
             }
 
             return "";
@@ -605,13 +606,16 @@ namespace MySqlQueryTool
                                 for (int i = 0; i < fieldCount; i++)
                                 {
                                     string value = "";
-                                    // Values of these numeric types are written without quotes.
-                                    // All other non-date types are quoted as strings.
+                                    // Values of these numeric types, and booleans as True or False,
+                                    // are written without quotes. All other non-date types are
+                                    // quoted as strings. Numbers are written in the invariant
+                                    // culture, so a decimal comma never reaches the dump.
                                     if (myReader.GetFieldType(i) == typeof(ushort)  ||
                                         myReader.GetFieldType(i) == typeof(uint)    ||
                                         myReader.GetFieldType(i) == typeof(ulong)   ||
                                         myReader.GetFieldType(i) == typeof(decimal) ||
-                                        myReader.GetFieldType(i) == typeof(float))
+                                        myReader.GetFieldType(i) == typeof(float)   ||
+                                        myReader.GetFieldType(i) == typeof(bool))
                                     {
                                         if (DBNull.Value == myReader[i])
                                         {
@@ -619,7 +623,7 @@ namespace MySqlQueryTool
                                         }
                                         else
                                         {
-                                            value = string.Format("{0},", myReader[i]);
+                                            value = string.Format(CultureInfo.InvariantCulture, "{0},", myReader[i]);
                                         }
                                     }
                                     else if(myReader.GetFieldType(i) == typeof(DateTime))
@@ -627,10 +631,10 @@ namespace MySqlQueryTool
                                         try
                                         {
                                             DateTime epoch = (DateTime)myReader[i];
-                                            // The colons are quoted literals so the output always
-                                            // uses ':' whatever the current culture's time
-                                            // separator is.
-                                            value = "'" + epoch.ToString("yyyy-MM-dd HH':'mm':'ss") + "',";
+                                            // The invariant culture keeps the Gregorian year and
+                                            // ':' whatever the current culture's calendar and
+                                            // time separator are.
+                                            value = "'" + epoch.ToString("yyyy-MM-dd HH':'mm':'ss", CultureInfo.InvariantCulture) + "',";
                                         }
                                         catch (Exception)
                                         {
@@ -646,11 +650,17 @@ namespace MySqlQueryTool
                                         {
                                             value = "NULL,";
                                         }
+                                        else if (myReader[i] is byte[])
+                                        {
+                                            // Binary values are written as hex literals, so every
+                                            // byte is kept.
+                                            value = "X'" + BitConverter.ToString((byte[])myReader[i]).Replace("-", "") + "',";
+                                        }
                                         else
                                         {
                                             // The backslash is escaped first so the backslashes
                                             // added for quotes are not doubled afterwards.
-                                            value = string.Format("'{0}',", myReader[i].ToString().Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\""));
+                                            value = string.Format("'{0}',", Convert.ToString(myReader[i], CultureInfo.InvariantCulture).Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\""));
                                         }
                                     }
 
@@ -847,18 +857,25 @@ namespace MySqlQueryTool
         {
             if (_conn != null)
             {
-                using (MySqlCommand cmd = new MySqlCommand("SHOW TABLES", _conn))
+                try
                 {
-                    MySqlDataReader myReader = cmd.ExecuteReader();
-                    Console.WriteLine();
-                    while (myReader.Read())
+                    using (MySqlCommand cmd = new MySqlCommand("SHOW TABLES", _conn))
                     {
-                        Console.ForegroundColor = ConsoleColor.Yellow;
-                        Console.WriteLine(myReader.GetString(0));
+                        MySqlDataReader myReader = cmd.ExecuteReader();
+                        Console.WriteLine();
+                        while (myReader.Read())
+                        {
+                            Console.ForegroundColor = ConsoleColor.Yellow;
+                            Console.WriteLine(myReader.GetString(0));
+                        }
+                        Console.WriteLine();
+                        Console.ForegroundColor = ConsoleColor.Gray;
+                        myReader.Close();
                     }
-                    Console.WriteLine();
-                    Console.ForegroundColor = ConsoleColor.Gray;
-                    myReader.Close();
+                }
+                catch (Exception ex)
+                {
+                    WriteError(ex.Message);
                 }
             }
             else
@@ -905,26 +922,33 @@ namespace MySqlQueryTool
         {
             if (_conn != null)
             {
-                using (MySqlCommand cmd = new MySqlCommand("SHOW PROCESSLIST", _conn))
+                try
                 {
-                    MySqlDataReader myReader = cmd.ExecuteReader();
-                    Console.WriteLine();
-                    while (myReader.Read())
+                    using (MySqlCommand cmd = new MySqlCommand("SHOW PROCESSLIST", _conn))
                     {
-                        Console.ForegroundColor = ConsoleColor.Yellow;
-                        Console.Write(myReader.GetValue(0).ToString() + "\t");
-                        Console.ForegroundColor = ConsoleColor.Cyan;
-                        Console.Write(myReader.GetValue(1).ToString() + "\t");
-                        Console.ForegroundColor = ConsoleColor.Green;
-                        Console.Write(myReader.GetValue(2).ToString() + "\t");
-                        Console.ForegroundColor = ConsoleColor.White;
-                        Console.Write(myReader.GetValue(3).ToString() + "\t");
-                        Console.ForegroundColor = ConsoleColor.Magenta;
-                        Console.WriteLine(myReader.GetValue(4).ToString() + "\t");
+                        MySqlDataReader myReader = cmd.ExecuteReader();
+                        Console.WriteLine();
+                        while (myReader.Read())
+                        {
+                            Console.ForegroundColor = ConsoleColor.Yellow;
+                            Console.Write(myReader.GetValue(0).ToString() + "\t");
+                            Console.ForegroundColor = ConsoleColor.Cyan;
+                            Console.Write(myReader.GetValue(1).ToString() + "\t");
+                            Console.ForegroundColor = ConsoleColor.Green;
+                            Console.Write(myReader.GetValue(2).ToString() + "\t");
+                            Console.ForegroundColor = ConsoleColor.White;
+                            Console.Write(myReader.GetValue(3).ToString() + "\t");
+                            Console.ForegroundColor = ConsoleColor.Magenta;
+                            Console.WriteLine(myReader.GetValue(4).ToString() + "\t");
+                        }
+                        Console.WriteLine();
+                        Console.ForegroundColor = ConsoleColor.Gray;
+                        myReader.Close();
                     }
-                    Console.WriteLine();
-                    Console.ForegroundColor = ConsoleColor.Gray;
-                    myReader.Close();
+                }
+                catch (Exception ex)
+                {
+                    WriteError(ex.Message);
                 }
             }
             else
@@ -997,7 +1021,10 @@ namespace MySqlQueryTool
                     _conn.Open();
                     _database = _conn.Database;
                     // The connection string is saved only after Open succeeds, so a failed string
-                    // is not reused on the next start.
+                    // is not reused on the next start. The key is opened again, as clean may
+                    // have removed it.
+                    RegistryKey rk = Registry.CurrentUser.OpenSubKey("Software", true);
+                    appKey = rk.CreateSubKey("MySqlQueryTool", RegistryKeyPermissionCheck.ReadWriteSubTree);
                     appKey.SetValue("connection_string", _connectionString);
 
                     if (String.IsNullOrEmpty(_database))
@@ -1030,6 +1057,8 @@ namespace MySqlQueryTool
                 catch (Exception ex)
                 {
                     WriteError(ex.Message);
+                    // A failed connect leaves no connection and no database behind.
+                    Disconnect();
                 }
             }
             else

@@ -39,9 +39,11 @@ namespace MySqlQueryTool.Tests
         [Fact]
         public void ConnectReportsABadPasswordAndAMissingArgument()
         {
-            string output = Tool.Run(Tool.NewHome(), "connect Server=127.0.0.1;Uid=qt;Pwd=wrong;", "connect");
+            string output = Tool.Run(Tool.NewHome(), "connect " + Tool.Conn + "Database=shop",
+                "connect Server=127.0.0.1;Uid=qt;Pwd=wrong;", "show tables", "connect");
 
             Assert.Contains("Access denied for user 'qt'", output);
+            Assert.Contains("(using password: YES)\n> MySql connection is not open. Type help for usage.\n", output);
             Assert.Contains("Connect command requires a connection string argument", output);
             Assert.DoesNotContain("Select database", output);
         }
@@ -50,7 +52,7 @@ namespace MySqlQueryTool.Tests
         public void ANewStartReconnectsWithTheRememberedConnection()
         {
             string home = Tool.NewHome();
-            Tool.Run(home, true, "connect " + Tool.Conn + "Database=shop");
+            Tool.Run(home, true, "clean", "connect " + Tool.Conn + "Database=shop");
 
             string output = Tool.Run(home, "show tables");
 
@@ -92,9 +94,10 @@ namespace MySqlQueryTool.Tests
         [Fact]
         public void SetStoresAValueAndGetPrintsItOrAnEmptyLine()
         {
-            string output = Tool.Run(Tool.NewHome(), "set colour blue", "get colour", "get missing");
+            string output = Tool.Run(Tool.NewHome(), "set colour blue", "get colour", "clean", "set colour red",
+                "get colour", "get missing");
 
-            Assert.Contains("> > blue\n> \n> zzend", output);
+            Assert.Contains("> > blue\n> > > red\n> \n> zzend", output);
         }
 
         [Fact]
@@ -121,6 +124,9 @@ namespace MySqlQueryTool.Tests
             Assert.Contains("[shop]> \ncustomers\norders\n", output);
             Assert.Matches(new Regex(@"\n\d+\tqt\t[^\t]+\tshop\tQuery\t\n"), output);
             Assert.Contains("CREATE TABLE `customers` (", output);
+
+            output = Tool.Run(Tool.NewHome(), "connect " + Tool.Conn, ".", "show tables");
+            Assert.Contains("> No database selected\n", output);
         }
 
         [Fact]
@@ -154,8 +160,9 @@ namespace MySqlQueryTool.Tests
             string home = Tool.NewHome();
             string folder = Directory.CreateDirectory(Path.Combine(home, "out")).FullName;
 
-            Tool.Run(home, "connect " + Tool.Conn + "Database=shop", "export * all.sql",
-                "export customers,orders list.sql", "set out " + folder, "export customers $out.one.sql");
+            // A locale with a decimal comma and a Hijri calendar, neither of which may reach the dump.
+            Tool.Run("ps_AF.UTF-8", home, false, "connect " + Tool.Conn + "Database=shop", "export * all.sql",
+                "export customers,orders,uploads list.sql", "set out " + folder, "export customers $out.one.sql");
 
             string dump = File.ReadAllText(Path.Combine(home, "all.sql"));
             Assert.StartsWith("CREATE DATABASE  IF NOT EXISTS `shop`;\nUSE `shop`;\n", dump);
@@ -164,6 +171,7 @@ namespace MySqlQueryTool.Tests
                 "(2,'40','Ann','vip',0.99,'2023-12-31 23:59:59','2024-02-03 04:05:06');\n", dump);
             Assert.Contains("DROP TABLE IF EXISTS `orders`;", dump);
             Assert.DoesNotContain("INSERT INTO `orders`", dump);
+            Assert.Contains("\nINSERT INTO `uploads` VALUES (1,X'00FF27',True,'1.5'),(2,NULL,False,'-0.25');\n", dump);
             Assert.Equal(dump, File.ReadAllText(Path.Combine(home, "list.sql")));
             Assert.DoesNotContain("`orders`", File.ReadAllText(Path.Combine(folder, "one.sql")));
         }

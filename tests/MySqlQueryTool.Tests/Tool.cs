@@ -28,11 +28,14 @@ namespace MySqlQueryTool.Tests
 
         public static string Run(string home, params string[] lines) => Run(home, false, lines);
 
+        public static string Run(string home, bool keepAlive, params string[] lines) => Run(null, home, keepAlive, lines);
+
         /// <summary>
         /// Types the lines and returns the output once the end word is answered. With keepAlive the process
-        /// lives a few seconds more, so that mono writes its registry changes to disk.
+        /// lives a few seconds more, so that mono writes its registry changes to disk. A locale, when given,
+        /// sets the culture.
         /// </summary>
-        public static string Run(string home, bool keepAlive, params string[] lines)
+        public static string Run(string locale, string home, bool keepAlive, params string[] lines)
         {
             var psi = new ProcessStartInfo("mono", "\"" + Exe + "\"")
             {
@@ -43,6 +46,7 @@ namespace MySqlQueryTool.Tests
             };
             psi.Environment["HOME"] = home;
             psi.Environment["MONO_IOMAP"] = "all";
+            if (locale != null) psi.Environment["LC_ALL"] = locale;
 
             var output = new StringBuilder();
             var answered = new ManualResetEventSlim();
