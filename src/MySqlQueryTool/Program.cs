@@ -71,12 +71,12 @@ namespace MySqlQueryTool
             }
             else 
             {
-                string connetionString = appKey.GetValue("connection_string", "").ToString();
+                string connectionString = appKey.GetValue("connection_string", "").ToString();
                 // A remembered connection string reconnects automatically at startup.
-                if(connetionString != "")
+                if(connectionString != "")
                 {
                     _path = appKey.GetValue("path", "").ToString();
-                    Connect(new string[] { connetionString });
+                    Connect(new string[] { connectionString });
                 }
             }
 
@@ -117,7 +117,7 @@ namespace MySqlQueryTool
                             Disconnect();
                             break;
                         case "db":
-                            Datebase(cmdSegments);
+                            Database(cmdSegments);
                             break;
                         case "set":
                             Set(cmdSegments);
@@ -960,7 +960,7 @@ namespace MySqlQueryTool
         /// <summary>
         /// Switches the current database. Any argument count other than one is silently ignored.
         /// </summary>
-        public static void Datebase(string[] cmdSegments)
+        public static void Database(string[] cmdSegments)
         {
             if (cmdSegments.Length == 1)
             {
