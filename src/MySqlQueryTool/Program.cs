@@ -463,7 +463,7 @@ namespace MySqlQueryTool
                 {
                     string tables = cmdSegments[0].Trim();
                     string exportPath = cmdSegments[1].Trim();
-                    bool convert = false;
+                    bool pathResolved = false;
 
                     if(exportPath.Substring(0, 1) == "$")
                     {
@@ -483,7 +483,7 @@ namespace MySqlQueryTool
                                 {
                                     exportPath = appKey.GetValue(key).ToString();
                                     exportPath = exportPath + "\\" + file;
-                                    convert = true;
+                                    pathResolved = true;
                                 }
                                 catch (Exception)
                                 {
@@ -497,11 +497,11 @@ namespace MySqlQueryTool
                     }
                     else
                     {
-                        convert = true;
+                        pathResolved = true;
                     }
 
                     // The * form lists every table in the current database before exporting.
-                    if(tables == "*" && convert)
+                    if(tables == "*" && pathResolved)
                     {
                         try
                         {
@@ -527,7 +527,7 @@ namespace MySqlQueryTool
                     }
                     else
                     {
-                        if(convert)
+                        if(pathResolved)
                         {
                             List<string> tableList = tables.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                             _Export(tableList, exportPath);
@@ -630,11 +630,11 @@ namespace MySqlQueryTool
                                     {
                                         try
                                         {
-                                            DateTime epoch = (DateTime)myReader[i];
+                                            DateTime date = (DateTime)myReader[i];
                                             // The invariant culture keeps the Gregorian year and
                                             // ':' whatever the current culture's calendar and
                                             // time separator are.
-                                            value = "'" + epoch.ToString("yyyy-MM-dd HH':'mm':'ss", CultureInfo.InvariantCulture) + "',";
+                                            value = "'" + date.ToString("yyyy-MM-dd HH':'mm':'ss", CultureInfo.InvariantCulture) + "',";
                                         }
                                         catch (Exception)
                                         {
