@@ -47,7 +47,7 @@ namespace MySqlQueryTool
                         // The server greeting starts with a 4-byte packet header and a 1-byte
                         // protocol version, so the version text begins at offset 5. Only its first
                         // 7 bytes are shown.
-                        Array.Copy(networkMsg, 5, subMsg, 0, 7);
+                        Array.Copy(networkMsg, 5, subMsg, 0, subMsg.Length);
 
                         WriteMessage("> MySql Server: " + Encoding.ASCII.GetString(subMsg) + "detected on localhost on port 3306");
                     }
@@ -1205,8 +1205,7 @@ namespace MySqlQueryTool
         {
             // Arguments are split on single spaces with no quoting. That is why paths and table
             // lists must not contain spaces, as the help text states.
-            string[] segments = cmd.Split(' ');
-            return segments;
+            return cmd.Split(' ');
         }
 
         private static void WriteError(string message)
@@ -1260,7 +1259,7 @@ namespace MySqlQueryTool
                 {
                     // Each backtick toggles inName. Keywords and spaces inside a quoted name are
                     // not treated specially.
-                    inName = !inName ? true : false;
+                    inName = !inName;
 
                     if (!inName)
                     {
